@@ -49,7 +49,6 @@ namespace BepInEx.Configuration
     public sealed class ConfigEntry<T>
     {
         public ConfigDefinition Definition { get; internal set; }
-        public string Description { get; internal set; }
         public object DefaultValue { get; internal set; }
         public T Value { get; set; }
     }
@@ -62,7 +61,7 @@ namespace BepInEx.Configuration
         {
             string id = section + "." + key;
             if (!entries.TryGetValue(id, out object e))
-                entries[id] = e = new ConfigEntry<T> { Definition = new ConfigDefinition(section, key), Description = description, DefaultValue = defaultValue, Value = defaultValue };
+                entries[id] = e = new ConfigEntry<T> { Definition = new ConfigDefinition(section, key), DefaultValue = defaultValue, Value = defaultValue };
             return (ConfigEntry<T>)e;
         }
     }

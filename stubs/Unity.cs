@@ -34,10 +34,7 @@ namespace UnityEngine
             live.OfType<T>().Where(o => o && (o is Component c ? c.gameObject : (GameObject)(Object)o).inScene).ToArray();
     }
 
-    public class ScriptableObject : Object
-    {
-        public static T CreateInstance<T>() where T : ScriptableObject, new() => new T();
-    }
+    public class ScriptableObject : Object { }
 
     public sealed class GameObject : Object
     {
@@ -111,8 +108,6 @@ namespace UnityEngine
     {
         internal readonly List<Transform> children = new List<Transform>();
         public Transform parent { get; private set; }
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
 
         public void SetParent(Transform p, bool worldPositionStays)
         {
@@ -184,7 +179,6 @@ namespace UnityEngine
         private Color32[] pixels;
         public Texture2D(int width, int height) { this.width = width; this.height = height; pixels = new Color32[width * height]; }
         public void SetPixels32(Color32[] colors) { pixels = (Color32[])colors.Clone(); }
-        public Color32[] GetPixels32() => (Color32[])pixels.Clone();
         public void Apply() { }
     }
 
@@ -193,14 +187,13 @@ namespace UnityEngine
     public sealed class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
         public Vector4 border { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude,
-            SpriteMeshType meshType, Vector4 border) => new Sprite { texture = texture, rect = rect, border = border };
+            SpriteMeshType meshType, Vector4 border) => new Sprite { texture = texture, border = border };
     }
 
-    public enum KeyCode { None, Escape, Return, Space }
+    public enum KeyCode { None, Escape }
 
     public static class Input
     {
@@ -250,7 +243,6 @@ namespace UnityEngine
         public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
         public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
         public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
-        public override string ToString() => $"({x}, {y})";
     }
 
     public struct Vector3
