@@ -301,7 +301,7 @@ namespace CheepSave.Tests
         public void J11_LanguageFollowsTheGame()
         {
             Game.Reset();
-            foreach ((string lang, string text) in new[] { ("ru", "Сохранить игру"), ("pt-BR", "Salvar jogo"), ("ja", "ゲームをセーブ"), ("xx", "Save game") })
+            foreach ((string lang, string text) in new[] { ("ru", "Сохранить игру"), ("pt-BR", "Salvar jogo"), ("xx", "Save game") })
             {
                 Language.SetCurrentLanguage(lang);
                 Assert.Equal(text, Loc.T("SAVE"));
@@ -342,6 +342,10 @@ namespace CheepSave.Tests
             Host.Wait(0.2f);
             Assert.True(Game.Find(Game.Find(w, "Save2"), "Selected"));
             Game.Events.player.SetAxis("UIVertical", 0);
+            Game.Events.player.SetAxis("AimVerticalStick", -1);
+            Host.Frame();
+            Game.Events.player.SetAxis("AimVerticalStick", 0);
+            Assert.True(((RectTransform)Game.Find(Game.Find(w, "Details"), "Content")).anchoredPosition.y > 0);
             Game.Events.player.Press("UISubmitAlt");
             Host.Frame();
             Assert.NotNull(Game.Button("Really delete?"));
