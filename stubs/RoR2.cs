@@ -145,7 +145,10 @@ namespace RoR2
 
     public static class ItemTierCatalog
     {
-        public static ItemTierDef GetItemTierDef(ItemTier tier) => tier == ItemTier.NoTier ? null : new ItemTierDef { name = tier + "Def", bgIconTexture = Art.Blank(tier + "BG") };
+        private static readonly ItemTierDef[] tiers = Enumerable.Range(0, (int)ItemTier.NoTier)
+            .Select(i => new ItemTierDef { name = (ItemTier)i + "Def", bgIconTexture = Art.Blank((ItemTier)i + "BG") }).ToArray();
+
+        public static ItemTierDef GetItemTierDef(ItemTier tier) => tier < ItemTier.NoTier ? tiers[(int)tier] : null;
     }
 
     public class EquipmentDef : ScriptableObject
@@ -219,7 +222,8 @@ namespace RoR2
         public string nameToken;
         public Color color;
         public float scalingValue;
-        public Sprite GetIconSprite() => Sprite.Create(Art.Blank(nameToken), new Rect(0, 0, 4, 4), Vector2.zero, 100, 0, SpriteMeshType.FullRect, new Vector4());
+        private Sprite icon;
+        public Sprite GetIconSprite() => icon ? icon : icon = Sprite.Create(Art.Blank(nameToken), new Rect(0, 0, 4, 4), Vector2.zero, 100, 0, SpriteMeshType.FullRect, new Vector4());
     }
 
     public static class DifficultyCatalog
