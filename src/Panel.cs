@@ -94,7 +94,7 @@ namespace CheepSave
 
         public static void Update()
         {
-            if (!canvas) return;
+            if (!canvas) { if (!ReferenceEquals(canvas, null)) Close(); return; }   // Gone with its scene: still release the game.
             if (Input.GetKeyDown(KeyCode.Escape))
             {
                 if (settings) CloseSettings();   // Settings is a panel inside a panel.

@@ -367,6 +367,11 @@ namespace CheepSave.Tests
             Assert.False(Game.Window || backed || gameButton.IsInteractable());
             Host.Frame();
             Assert.True(gameButton.IsInteractable() && back.enabled);
+
+            Game.Click("Load game");
+            UnityEngine.Object.Destroy(Game.Window.gameObject);   // a scene change takes the window with it
+            Host.Wait(0.1f);
+            Assert.True(gameButton.IsInteractable() && back.enabled);
         }
 
         [Fact]
