@@ -228,6 +228,14 @@ namespace CheepSave.Tests
             UnityEngine.Object.Destroy(PreGameController.instance.gameObject);
             Host.Frame();
             Assert.Null(Loader.Session);
+
+            Game.Command("gamemode ClassicRun; host 0");
+            Game.NetworkServerActive(false);   // a friend's lobby: this player is a client
+            Game.Click("Load game");
+            Game.Click("Load game", Game.Window);
+            Host.Frame();
+            Assert.Null(Loader.Session);
+            Assert.EndsWith(Loc.T("LOAD_HOST_ONLY"), Game.LastChat);
         }
 
         [Fact]
