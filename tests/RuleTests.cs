@@ -55,11 +55,14 @@ namespace CheepSave.Tests
             string file = Path.Combine(SaveStore.Dir(false), Snapshot.RunId + ".json");
             File.Delete(file);
             CharacterMaster me = Game.Player();
+            me.money = 500;
+            Assert.True(Loader.SaveNow());
             me.bodyPrefab = BodyCatalog.GetBodyPrefab(BodyCatalog.FindBodyIndex("HuntressBody"));
             me.SpawnBody(new Vector3(), Quaternion.identity);
             Host.Frame();
             Assert.Equal(("CommandoBody", "HuntressBody"), (Snapshot.Current.players[0].body, Snapshot.Current.players[0].stageBody));
-            Assert.Equal("HuntressBody", Json.Read<CheepSaveData>(File.ReadAllText(file)).players[0].stageBody);
+            PlayerData written = Json.Read<CheepSaveData>(File.ReadAllText(file)).players[0];
+            Assert.Equal(("HuntressBody", 500u), (written.stageBody, written.money));   // the newer save is not rolled back
         }
 
         [Fact]

@@ -133,7 +133,13 @@ namespace CheepSave
             if (p == null || string.IsNullOrEmpty(bodyName) || p.stageBody == bodyName) { return; }
             p.stageBody = bodyName;
             if (!Plugin.AutoSave.Value) { return; }
-            try { SaveStore.Write(d); }
+            try
+            {
+                // As a save from the pause screen: the progress of this moment unless StageStartOnly, so a newer save is not rolled back.
+                CheepSaveData w = d;
+                if (!Plugin.StageStartOnly.Value) { w = Json.Clone(d); CaptureProgress(Run.instance, w); }
+                SaveStore.Write(w);
+            }
             catch (Exception e) { Plugin.Log.LogError("Auto save failed: " + e); }
         }
 
