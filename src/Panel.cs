@@ -647,7 +647,7 @@ namespace CheepSave
             if (context == Context.MainMenu && (Pad.Down("UITabLeft") || Pad.Down("UITabRight")))
             {
                 Kit.Sound("Play_UI_menuClick");
-                SwitchTab(!multiplayerTab);
+                SwitchTab(Pad.Down("UITabRight"));   // each bumper goes to the tab that shows its glyph
                 return true;
             }
             if (entries.Count == 0) return false;

@@ -366,6 +366,9 @@ namespace CheepSave.Tests
             Game.Pad.Press(Rewired.Joystick.ElementY);
             Host.Frame();
             Assert.Null(Game.Find(w, "Settings"));
+            Game.Events.player.Press("UITabLeft");
+            Host.Frame();
+            Assert.NotNull(Game.Find(Game.Window, "Save0"));
             Game.Events.player.Press("UITabRight");
             Host.Frame();
             Assert.Contains(Loc.T("NO_SAVES"), Game.Texts(Game.Window));
