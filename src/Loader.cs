@@ -264,7 +264,7 @@ internal static class Loader
   public static void Update()
   {
     // Only the host's lobby checks a session; in a friend's lobby it would wait for the next one this player hosts.
-    if (Session != null && !NetworkServer.active && PreGameController.instance) { Session = null; Msg(Loc.T("LOAD_HOST_ONLY")); }
+    if (Session != null && !sessionCheckedInLobby && !NetworkServer.active && PreGameController.instance) { Session = null; Msg(Loc.T("LOAD_HOST_ONLY")); }
     if (Session != null && NetworkServer.active && PreGameController.instance && !Run.instance)
     {
       if (!sessionCheckedInLobby)
