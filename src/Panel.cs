@@ -202,7 +202,7 @@ namespace CheepSave
             }
 
             float footY = panelH - 88;
-            Kit.At(Kit.Txt(root, "<b>CheepSave</b>   " + string.Format(Loc.T("VERSION"), "1.0.2"), 17,
+            Kit.At(Kit.Txt(root, "<b>CheepSave</b>   " + string.Format(Loc.T("VERSION"), Plugin.Version), 17,
                 new Color(1, 1, 1, 0.3f), TextAlignmentOptions.BottomLeft).rectTransform, 36, footY, 500, 56);
 
             loadBtn = Kit.Btn(root, Loc.T("LOAD"), Kit.Teal, new Color32(6, 24, 22, 255), LoadSelected, 26);
