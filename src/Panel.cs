@@ -305,7 +305,7 @@ namespace CheepSave
             {
                 int index = i;
                 var d = entries[i].data;
-                var card = Kit.At(Kit.Masked(listContent, Kit.Card, "Save" + i), 0, i * 160f, inner, CardH);
+                var card = Kit.At(Kit.Masked(listContent, Kit.Card, "Save" + i), 0, i * (CardH + CardGap), inner, CardH);
                 var bg = card.GetComponent<Image>();
                 bg.raycastTarget = true;
                 var btn = card.gameObject.AddComponent<Button>();
