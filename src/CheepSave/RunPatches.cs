@@ -62,8 +62,8 @@ namespace CheepSave
     {
         private static bool Prefix(Language __instance, string token, ref string __result)
         {
-            if (token == null || !token.StartsWith("CHEEPSAVE_", StringComparison.Ordinal)) { return true; }
-            __result = Loc.Get(token.Substring("CHEEPSAVE_".Length), __instance.name);
+            if (token == null || !token.StartsWith(Loc.Prefix, StringComparison.Ordinal)) { return true; }
+            __result = Loc.Get(token.Substring(Loc.Prefix.Length), __instance.name);
             return false;
         }
     }
