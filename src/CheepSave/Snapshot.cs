@@ -44,7 +44,7 @@ namespace CheepSave
             if (!user || string.IsNullOrEmpty(bodyName)) { return; }
             BodyIndex bi = BodyCatalog.FindBodyIndex(bodyName);
             if (bi == BodyIndex.None || !SurvivorCatalog.GetSurvivorDef(SurvivorCatalog.GetSurvivorIndexFromBodyIndex(bi))) { return; }
-            if (bi == BodyIndex.None || user.bodyIndexPreference == bi) { return; }
+            if (user.bodyIndexPreference == bi) { return; }
             setBodyPreference.Invoke(user, new object[] { bi });
         }
 
