@@ -205,7 +205,7 @@ namespace CheepSave
             Kit.At(Kit.Txt(root, "<b>CheepSave</b>   " + string.Format(Loc.T("VERSION"), Plugin.Version), 17,
                 new Color(1, 1, 1, 0.3f), TextAlignmentOptions.BottomLeft).rectTransform, 36, footY, 500, 56);
 
-            loadBtn = Kit.Btn(root, Loc.T("LOAD"), Kit.Teal, new Color32(6, 24, 22, 255), LoadSelected, 26);
+            loadBtn = Kit.Btn(root, Loc.T("LOAD"), Kit.Teal, Kit.OnTeal, LoadSelected, 26);
             Kit.At(loadBtn.GetComponent<RectTransform>(), panelW - 32 - 320, footY, 320, 62);
             loadLabel = loadBtn.GetComponentInChildren<TextMeshProUGUI>();
 
@@ -235,7 +235,7 @@ namespace CheepSave
             bool active = multiplayerTab == multi;
             var btn = Kit.Btn(parent, Loc.T(multi ? "TAB_MULTI" : "TAB_SOLO"),
                 active ? Kit.Teal : new Color(0, 0, 0, 0),
-                active ? new Color32(6, 24, 22, 255) : Kit.Muted,
+                active ? Kit.OnTeal : Kit.Muted,
                 () => SwitchTab(multi), 21);
             Kit.At(btn.GetComponent<RectTransform>(), x, 28, w, 48);
             btn.interactable = active || context == Context.MainMenu;
@@ -780,7 +780,7 @@ namespace CheepSave
                 var track = Kit.At(Kit.Img(row, on ? Kit.Teal : Kit.Ink,
                     Kit.Round, raycast: false, "Switch").rectTransform, rowW - 28 - 84, 34, 84, 44);
                 Kit.Fill(Kit.Img(track, Kit.Stroke, Kit.Ring, raycast: false, "Stroke").rectTransform);
-                Kit.At(Kit.Img(track, on ? new Color32(6, 24, 22, 255) : Kit.Muted,
+                Kit.At(Kit.Img(track, on ? Kit.OnTeal : Kit.Muted,
                     Kit.Round, raycast: false, "Knob").rectTransform, on ? 44 : 4, 4, 36, 36);
             }
 
@@ -788,7 +788,7 @@ namespace CheepSave
             Kit.At(Kit.Txt(box, Loc.T("SETTINGS_NOTE"), 17, new Color(1, 1, 1, 0.35f),
                 TextAlignmentOptions.MidlineLeft, wrap: true).rectTransform, 36, footY, 652, 58);
             Kit.At(Kit.Btn(box, WithGlyph("UICancel", Loc.T("CLOSE")), Kit.Teal,
-                new Color32(6, 24, 22, 255), CloseSettings, 22).GetComponent<RectTransform>(),
+                Kit.OnTeal, CloseSettings, 22).GetComponent<RectTransform>(),
                 708, footY, 240, 58);
         }
 

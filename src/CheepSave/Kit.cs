@@ -18,6 +18,7 @@ namespace CheepSave
         public static readonly Color Surface = new Color32(14, 18, 24, 250);
         public static readonly Color Stroke = new Color32(255, 255, 255, 26);
         public static readonly Color Teal = new Color32(52, 211, 186, 255);
+        public static readonly Color OnTeal = new Color32(6, 24, 22, 255);
         public static readonly Color Card = new Color32(24, 30, 38, 255);
         public static readonly Color CardHover = new Color32(34, 43, 54, 255);
         public static readonly Color Text = new Color32(232, 236, 240, 255);

@@ -9,12 +9,10 @@ namespace CheepSave
     /// <summary>CheepSave's buttons on the game's screens: save on the pause screen, load on the title menu and in the lobby.</summary>
     internal static class Ui
     {
-        private static readonly Color Ink = new Color32(6, 24, 22, 255);
-
         public static void AddSaveButton(PauseScreenController screen)
         {
             TextMeshProUGUI label = null;
-            Button btn = Place(Kit.Btn(screen.transform, Loc.T("SAVE"), Kit.Teal, Ink, () =>
+            Button btn = Place(Kit.Btn(screen.transform, Loc.T("SAVE"), Kit.Teal, Kit.OnTeal, () =>
             {
                 if (Loader.SaveNow()) label.text = Loc.T("SAVED_SHORT");
             }, 24));
@@ -23,13 +21,13 @@ namespace CheepSave
 
         public static void AddMainMenuButton(MainMenuController menu)
         {
-            Place(Kit.Btn(menu.transform, Loc.T("LOAD"), Kit.Teal, Ink, () => Panel.Open(Panel.Context.MainMenu), 24));
+            Place(Kit.Btn(menu.transform, Loc.T("LOAD"), Kit.Teal, Kit.OnTeal, () => Panel.Open(Panel.Context.MainMenu), 24));
         }
 
         // While a load session waits, the same button cancels it.
         public static void AddLoadButton(CharacterSelectController screen)
         {
-            Button btn = Place(Kit.Btn(screen.transform, Loc.T("LOAD"), Kit.Teal, Ink, () =>
+            Button btn = Place(Kit.Btn(screen.transform, Loc.T("LOAD"), Kit.Teal, Kit.OnTeal, () =>
             {
                 if (Loader.Session == null) Panel.Open(Panel.Context.Lobby);
                 else Loader.Cancel();
