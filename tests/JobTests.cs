@@ -1,4 +1,4 @@
-// One test a job of shared/jobs.md, each from the job's start through Plugin as Awake joined it.
+// One test a job, each from the job's start through Plugin as Awake joined it.
 using System;
 using System.IO;
 using System.Linq;
